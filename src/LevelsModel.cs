@@ -34,13 +34,15 @@ namespace Lightbox
         internal void CreateProfile(string profileName, bool useCurrent)
         {
             // If useCurrent is true, the current settings are kept and stored under the new key,
-            // so the new profile starts as a copy.
+            // so the new profile starts as a copy. CurrentProfile names the new profile before the
+            // save, since profileFilename follows it.
             nonProfileSettings.Profiles.Add(profileName);
             if (!useCurrent)
             {
                 profileSettings = new Properties.Profile();
             }
             profileSettings.SettingsKey = profileName;
+            nonProfileSettings.CurrentProfile = profileName;
             saveConfigFile();
         }
 
@@ -729,7 +731,7 @@ namespace Lightbox
                 if (PresetValues.Any(r => r.Value.Equals(ColourAndLevel.ToString())))
                 {
                     found = PresetValues.Where(r => r.Value.Equals(ColourAndLevel.ToString())).First().Key;
-                    MainWindow.Current.Title = CurrentPresetName;
+                    MainWindow.Current.Title = found;
                 }
                 else
                 {

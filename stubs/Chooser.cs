@@ -4,13 +4,11 @@ namespace ASCOM.Utilities
 {
     public class Chooser
     {
-        public const string StandInFilterWheel = "StandIn.FilterWheel";
-
         public string DeviceType { get; set; }
 
         public string Choose(string current)
         {
-            return StandInFilterWheel;
+            return "StandIn.FilterWheel";
         }
     }
 }

@@ -250,8 +250,8 @@ namespace Lightbox
                 PresetValues.Add(CurrentPresetName, ColourAndLevel.ToString());
             }
             NotifyPropertyChanged("Presets");
-            // Presets are stored as "name=value" strings. Names with '=' would split wrongly when
-            // read back, since only the first two parts of the split are kept.
+            // Presets are stored as "name=value" strings. The value holds no '=', so
+            // setPresetsFromConfig splits at the last one and names may contain '='.
             profileSettings.Presets = 
                 PresetValues.Where(r => !String.IsNullOrWhiteSpace(r.Key) && r.Value != null).Aggregate(new StringCollection(), 
                     (a, r) =>
@@ -451,6 +451,8 @@ namespace Lightbox
             }
             try
             {
+                // The previous wheel is released first, so connections don't pile up.
+                if (filterWheel != null) filterWheel.Connected = false;
                 var newFilterWheel = new FilterWheel(FilterWheelName);
                 newFilterWheel.Connected = true;
                 filterWheel = newFilterWheel;
@@ -461,7 +463,8 @@ namespace Lightbox
                 return;
             }
             // Starts polling only after a successful connection; a failed connect returns before
-            // this, so no timer runs for it.
+            // this, so no timer runs for it. The previous wheel's timer is disposed first.
+            filterWheelPoller?.Dispose();
             filterWheelPoller = new Timer(250);
             filterWheelPoller.Elapsed += PollFilterWheel;
             filterWheelPoller.Start();
@@ -818,8 +821,8 @@ namespace Lightbox
         {
             PresetValues = profileSettings.Presets == null ? new Dictionary<string, string>() :
                    profileSettings.Presets.Cast<string>().Where(r => !String.IsNullOrWhiteSpace(r))
-                                                         .ToDictionary(k => k.Split("=".ToCharArray())[0]
-                                                                     , v => v.Split("=".ToCharArray())[1]);
+                                                         .ToDictionary(k => k.Substring(0, k.LastIndexOf('='))
+                                                                     , v => v.Substring(v.LastIndexOf('=') + 1));
 
             // set the filterValues dictionary - these are the saved calibration settings that are loaded when the user changes filter wheel position
             filterValues = profileSettings.FilterSettings == null ? new Dictionary<short, string>() :

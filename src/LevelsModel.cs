@@ -612,10 +612,9 @@ namespace Lightbox
             if (kvp.Value is JArray jarray && settings.Properties[kvp.Key].PropertyType == typeof(StringCollection))
             {
                 var sc = new StringCollection();
-                foreach (var value1 in jarray)
+                foreach (var value in jarray)
                 {
-                    var value = (string) value1;
-                    sc.Add(value);
+                    sc.Add((string) value);
                 }
                 settings[kvp.Key] = sc;
             }
@@ -648,19 +647,19 @@ namespace Lightbox
                 // file under Documents; loadConfigFile reads the JSON copy.
                 profileSettings.Save();
 
-                TextWriter tw3 = new StreamWriter(profileFilename);
-                tw3.WriteLine(JsonConvert
+                TextWriter profileWriter = new StreamWriter(profileFilename);
+                profileWriter.WriteLine(JsonConvert
                     .SerializeObject(profileSettings.PropertyValues.Cast<SettingsPropertyValue>()
                         .Select(r => new KeyValuePair<string, object>(r.Name, r.PropertyValue))));
-                tw3.Close();
+                profileWriter.Close();
             }
 
             nonProfileSettings.Save();
 
-            TextWriter tw = new StreamWriter(settingsFilename);
-            tw.WriteLine(JsonConvert.SerializeObject(nonProfileSettings.PropertyValues.Cast<SettingsPropertyValue>()
+            TextWriter settingsWriter = new StreamWriter(settingsFilename);
+            settingsWriter.WriteLine(JsonConvert.SerializeObject(nonProfileSettings.PropertyValues.Cast<SettingsPropertyValue>()
                 .Select(r => new KeyValuePair<string, object>(r.Name, r.PropertyValue))));
-            tw.Close();
+            settingsWriter.Close();
 
         }
 

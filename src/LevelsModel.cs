@@ -813,7 +813,7 @@ namespace Lightbox
             // Scales each channel so the highest slider maps to 255, e.g. sliders 50/25/25 give
             // 255/127/127. If all three sliders are zero, high is zero and the division yields NaN
             // before the byte cast.
-            return (byte)(((double)sliderLevel * 100 / (high * 100d) * 255));
+            return (byte)((double)sliderLevel / high * 255);
         }
 
         private void setPresetsFromConfig()
